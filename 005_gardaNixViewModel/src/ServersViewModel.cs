@@ -10,7 +10,6 @@ using gardaNix.Common.Interfaces.ILocalData;
 using gardaNix.Common.Interfaces.IViewModels;
 using gardaNix.Common.Interfaces.IViews;
 using gardaNix.Common.Models;
-using VPN.Common.Utilities;
 using System;
 
 namespace gardaNix.ViewModel

@@ -1,0 +1,11 @@
+using System;
+using System.Threading.Tasks;
+
+namespace gardaNix.Common.Interfaces.IDiagnostics
+{
+    public interface IAppCenterManager
+    {
+        Task Initialize(string secret, string userId);
+        void TrackError(Exception exception);
+    }
+}
