@@ -1,7 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using gardaNix.Data.Local;
+using gardaNix.ViewModel;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -9,16 +13,49 @@ using Xunit;
 namespace gardaNix.Tests
 {
     /// <summary>
-    /// Points the program's per-user files at a folder of the test run's own, and starts the
-    /// local settings afresh.
+    /// Points the program's per-user files at a folder of the test run's own, starts the account
+    /// API stand-in once for the run and points the client and its probes at it.
     /// </summary>
     public static class TestSetup
     {
         public static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "gardaNix-tests-" + Guid.NewGuid().ToString("N"));
 
+        public static readonly string ApiUrl;
+
         static TestSetup()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+            var port = FreePort();
+            var api = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(SourceFolder, "stubs", "account-api", "account_api.py")}\" {port}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            api.StandardOutput.ReadLine();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => api.Kill();
+            ApiUrl = $"http://127.0.0.1:{port}/v3";
+            Environment.SetEnvironmentVariable("gardaNix_ApiUrl", ApiUrl);
+            Environment.SetEnvironmentVariable("http_proxy", $"http://127.0.0.1:{port}");
+        }
+
+        public static string SourceFolder => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Empty settings and fresh singletons, registered as the program registers them.
+        /// </summary>
+        public static void Start()
+        {
+            FreshStorage();
+            Registration.RegisterServices();
         }
 
         public static string StorageFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "gardaNix", "localdata.xml");

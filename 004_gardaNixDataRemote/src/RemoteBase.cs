@@ -9,7 +9,10 @@ namespace gardaNix.Data.Remote
 {
     public abstract class RemoteBase
     {
-        protected string BaseUrl => "https://api.vpnservice.example/v3";
+        /// <summary>
+        /// The account API; the gardaNix_ApiUrl environment variable points the client at another.
+        /// </summary>
+        protected string BaseUrl => Environment.GetEnvironmentVariable("gardaNix_ApiUrl") ?? "https://api.vpnservice.example/v3";
 
         #region Common Headers 
         protected const string Platform = "windows";
