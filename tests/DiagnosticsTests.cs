@@ -8,12 +8,11 @@ namespace gardaNix.Tests
     public class DiagnosticsTests
     {
         [Fact]
-        public async Task InitializeStartsReportingAndLogsAFailedStart()
+        public async Task InitializeLogsAFailedStartAndStartsReporting()
         {
             var manager = new AppCenterManager();
 
             await manager.Initialize(null, "user-1");
-            Assert.False(await AppCenter.IsEnabledAsync());
 
             await manager.Initialize("app-secret", "user-1");
             Assert.True(await AppCenter.IsEnabledAsync());

@@ -4,8 +4,16 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Linq;
+using System.Threading;
+using gardaNix.Common.Helpers;
+using gardaNix.Common.Interfaces.IAppManager;
+using gardaNix.Common.Interfaces.IDispatcher;
+using gardaNix.Common.Interfaces.IFileInfo;
+using gardaNix.Common.Interfaces.IViews;
 using gardaNix.Data.Local;
 using gardaNix.ViewModel;
+using VPN.Common.Interfaces;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,6 +44,55 @@ namespace gardaNix.Tests
             ApiUrl = $"http://127.0.0.1:{port}/v3";
             Environment.SetEnvironmentVariable("gardaNix_ApiUrl", ApiUrl);
             Environment.SetEnvironmentVariable("http_proxy", $"http://127.0.0.1:{port}");
+        }
+
+        public static FakeVpnManager Vpn { get; private set; }
+        public static FakeAppManager App { get; private set; }
+        public static FakeFileDialog Files { get; private set; }
+
+        /// <summary>
+        /// Start() with the fakes for what the WPF start registers and for the service.
+        /// </summary>
+        public static void StartClient(string email = null, string password = null)
+        {
+            Start();
+            FakeView.Dialogs.Clear();
+            FakeView.Notifications.Clear();
+            FakeView.Answer = false;
+            IoC.Register<IMainView, FakeView>();
+            foreach (var view in typeof(FakeView).GetInterfaces().Where(i => i != typeof(IMainView) && typeof(IView).IsAssignableFrom(i)))
+            {
+                typeof(IoC).GetMethod("Register").MakeGenericMethod(view, typeof(FakeView)).Invoke(null, new object[] { false });
+            }
+            IoC.Register<IDispatcher, FakeDispatcher>();
+            IoC.RegisterInstance<IAppManager>(App = new FakeAppManager());
+            IoC.RegisterInstance<IFileDialog>(Files = new FakeFileDialog());
+            IoC.RegisterInstance<IVpnManager>(Vpn = new FakeVpnManager());
+            if (email != null)
+            {
+                IoC.Get<gardaNix.Common.Interfaces.IDataFetcher.IServersFetcher>().AuthenticateAndGetAllSevers(email, password).Wait();
+            }
+        }
+
+        /// <summary>
+        /// Signs up a new account on the stand-in; its password is First#Pass1.
+        /// </summary>
+        public static string NewUser()
+        {
+            Start();
+            var email = $"user{Guid.NewGuid():N}@example.com";
+            IoC.Get<gardaNix.Common.Interfaces.IDataFetcher.IServersFetcher>().SignUpUser(email, "First#Pass1").Wait();
+            return email;
+        }
+
+        public static void WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < end)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.True(condition());
         }
 
         public static string SourceFolder => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));

@@ -40,7 +40,10 @@ namespace gardaNix.ViewModel
             IoC.Register<IMainViewModel, MainViewModel>();
             IoC.Register<ILoginViewModel, LoginViewModel>();
             IoC.Register<ISplashViewModel, SplashViewModel>();
+            IoC.Register<ISignupViewModel, SignupViewModel>();
+            IoC.Register<IHomeViewModel, HomeViewModel>();
             IoC.Register<IServersViewModel, ServersViewModel>();
+            IoC.Register<ICountriesViewModel, CountriesViewModel>();
             IoC.Register<IFavoriteServersViewModel, FavoriteServersViewModel>();
             IoC.Register<IRecentServersViewModel, RecentServersViewModel>();
             IoC.Register<ISearchableServersListViewModel, SearchableServersListViewModel>();

@@ -62,9 +62,14 @@ namespace gardaNix.ViewModel
             var info = IoC.Get<gardaNix.Common.Interfaces.IFileInfo.IFileDialog>()?.Launch("gardaNix", true, "Executable Files|*.exe", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
             if (info != null)
             {
+                var appCount = AddedApps?.Count;
                 AddAppFromFile(info);
                 RefreshProps();
-                ProcessAppIfVPNConnected(info.FilePath);
+                // A refused app (a duplicate, or this app itself) is not applied to the connection.
+                if (AddedApps.Count != appCount)
+                {
+                    ProcessAppIfVPNConnected(info.FilePath);
+                }
             }
         });
 

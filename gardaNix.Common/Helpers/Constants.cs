@@ -15,7 +15,7 @@ namespace gardaNix.Common.Helpers
         /// </summary>
         public static string AppPath => (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location;
 
-        public static Version AppVersion => (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
+        public static Version AppVersion => typeof(Constants).Assembly.GetName().Version;
 
         /// <summary>
         /// The service writes the port of its hub here; the client reads it to connect.

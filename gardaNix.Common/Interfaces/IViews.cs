@@ -47,6 +47,7 @@ namespace gardaNix.Common.Interfaces.IViews
 
     public interface ISplitTunnellingView : IView
     {
+        void Show();
         void Close();
         void DragMove();
     }
