@@ -30,17 +30,22 @@ namespace gardaNix.Tests
 
         public static readonly string ApiUrl;
 
+        /// <summary>
+        /// Held for the whole run: the stand-in stops once its input, held open by this, closes.
+        /// </summary>
+        private static readonly Process api;
+
         static TestSetup()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
             var port = FreePort();
-            var api = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(SourceFolder, "stubs", "account-api", "account_api.py")}\" {port}")
+            api = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(SourceFolder, "stubs", "account-api", "account_api.py")}\" {port} --stop-on-eof")
             {
                 UseShellExecute = false,
+                RedirectStandardInput = true,
                 RedirectStandardOutput = true
             });
             api.StandardOutput.ReadLine();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => api.Kill();
             ApiUrl = $"http://127.0.0.1:{port}/v3";
             Environment.SetEnvironmentVariable("gardaNix_ApiUrl", ApiUrl);
             Environment.SetEnvironmentVariable("http_proxy", $"http://127.0.0.1:{port}");

@@ -58,8 +58,8 @@ namespace VPN.OpenVpn
         }
 
         /// <summary>
-        /// Allows six connection attempts in total, with no delay between them, before throwing,
-        /// because the process may not be listening yet. It never returns null.
+        /// Allows six connection attempts in total, half a second apart, before throwing, because
+        /// the process may not be listening yet. It never returns null.
         /// </summary>
         internal static Telnet ConnectTelnet(int telnetPort)
         {
@@ -86,6 +86,7 @@ namespace VPN.OpenVpn
                         throw new OpenVpnException("Unable to open desired port");
                     }
                     tryCount++;
+                    System.Threading.Thread.Sleep(500);
                 }
             }
 

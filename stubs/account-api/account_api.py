@@ -6,7 +6,9 @@ users, servers, update and upgrade offer of data.json, the tokens it hands out, 
 favourites and the alerts it is sent. It also answers as an HTTP proxy for the reachability probe
 (http://api-<host label>.probe.example/...), up for the servers it lists and not for others.
 
-    python3 stubs/account-api/account_api.py PORT
+    python3 stubs/account-api/account_api.py PORT [--stop-on-eof]
+
+With --stop-on-eof it stops once its standard input closes, as when the program that started it ends.
 """
 import json, os, re, secrets, sys, threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -75,6 +77,9 @@ class Handler(BaseHTTPRequestHandler):
         self.send_response(status)
         self.send_header('Content-Type', 'application/json')
         self.send_header('Content-Length', str(len(data)))
+        # One request a connection: Mono's client fails now and then on a connection it reuses.
+        self.send_header('Connection', 'close')
+        self.close_connection = True
         self.end_headers()
         self.wfile.write(data)
 
@@ -156,4 +161,6 @@ class Handler(BaseHTTPRequestHandler):
 if __name__ == '__main__':
     server = ThreadingHTTPServer(('127.0.0.1', int(sys.argv[1])), Handler)
     print(f'listening on {server.server_port}', flush=True)
+    if '--stop-on-eof' in sys.argv:
+        threading.Thread(target=lambda: (sys.stdin.read(), os._exit(0)), daemon=True).start()
     server.serve_forever()

@@ -121,12 +121,12 @@ namespace gardaNix.ViewModel.SignalR
         }
         public void AddSplitTunnelingApplications(string[] applicationNames)
         {
-            InvokeCommand(SignalRCommand.AddSplitTunnelingApplications, applicationNames);
+            InvokeCommand(SignalRCommand.AddSplitTunnelingApplications, (object)applicationNames);
         }
 
         public void RemoveSplitTunnelingApplications(string[] applicationNames)
         {
-            InvokeCommand(SignalRCommand.RemoveSplitTunnelingApplications, applicationNames);
+            InvokeCommand(SignalRCommand.RemoveSplitTunnelingApplications, (object)applicationNames);
         }
 
         public void DisableIKS()
