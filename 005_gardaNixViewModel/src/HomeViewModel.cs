@@ -30,6 +30,7 @@ namespace gardaNix.ViewModel
         private string currentPage = "Account";
         private Location location;
         private DisconnectAction? pendingAction;
+        private bool isShown;
 
         #endregion
 
@@ -56,7 +57,10 @@ namespace gardaNix.ViewModel
         /// </summary>
         public Server ConnectingServer { get; private set; }
 
-        public IServersViewModel Servers => IoC.Get<IServersViewModel>();
+        /// <summary>
+        /// The servers pane, built once the page is first shown, when sign-in has stored the servers.
+        /// </summary>
+        public IServersViewModel Servers => isShown ? IoC.Get<IServersViewModel>() : null;
 
         public VpnStateUI VpnStateUI
         {
@@ -101,7 +105,7 @@ namespace gardaNix.ViewModel
         public string SelectedProtocol
         {
             get => base.GetSelectedProtocolOnUI();
-            set { LocalData.SetSelectedProtocol(value); Servers.Refresh(); OnPropertyChanged(); }
+            set { LocalData.SetSelectedProtocol(value); IoC.Get<IServersViewModel>().Refresh(); OnPropertyChanged(); }
         }
 
         public bool IsIKSEnabled
@@ -202,6 +206,8 @@ namespace gardaNix.ViewModel
 
         public override void Refresh()
         {
+            isShown = true;
+            OnPropertyChanged(nameof(Servers));
             OnPropertyChanged(nameof(Email));
             OnPropertyChanged(nameof(Plan));
             OnPropertyChanged(nameof(Protocols));
