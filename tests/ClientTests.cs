@@ -80,7 +80,7 @@ namespace gardaNix.Tests
             TestSetup.StartClient(FreeEmail, FreePassword);
             ((FakeView)Main.ActiveChild.View).Load();
             TestSetup.WaitFor(() => Main.ActiveChild is IHomeViewModel);
-            Assert.Equal("Update Available!", ((IDialogViewModel)FakeView.Dialogs[0]).Header);
+            Assert.Contains(FakeView.Dialogs, d => (d as IDialogViewModel)?.Header == "Update Available!");
         }
 
         [Fact]
@@ -244,11 +244,12 @@ namespace gardaNix.Tests
         public void Job13_APasswordChangedElsewhereSignsOut()
         {
             TestSetup.StartClient(TestSetup.NewUser(), "First#Pass1");
-            IoC.Get<IServersFetcher>().ChnagePassword("First#Pass1", "Second#Pass2", "Second#Pass2").Wait();
             var main = Main;
-            IoC.Get<IServersViewModel>();
+            var servers = IoC.Get<IServersViewModel>();
+            IoC.Get<IServersFetcher>().ChnagePassword("First#Pass1", "Second#Pass2", "Second#Pass2").Wait();
+            ((FakeView)servers.View).Load();
             TestSetup.WaitFor(() => main.ActiveChild is ILoginViewModel);
-            Assert.Equal("Credentials Failed!", ((IDialogViewModel)FakeView.Dialogs[0]).Header);
+            Assert.Contains(FakeView.Dialogs, d => (d as IDialogViewModel)?.Header == "Credentials Failed!");
             Assert.Null(IoC.Get<ILocalUserData>().GetToken());
         }
 

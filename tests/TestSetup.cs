@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Linq;
+using System.Collections.Generic;
 using System.Threading;
 using gardaNix.Common.Helpers;
 using gardaNix.Common.Interfaces.IAppManager;
@@ -14,9 +15,11 @@ using gardaNix.Common.Interfaces.IViews;
 using gardaNix.Data.Local;
 using gardaNix.ViewModel;
 using VPN.Common.Interfaces;
+using Xunit.Abstractions;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("gardaNix.Tests.ServiceTestsLast", "gardaNix.Tests")]
 
 namespace gardaNix.Tests
 {
@@ -133,5 +136,15 @@ namespace gardaNix.Tests
         /// </summary>
         public static void NewStart()
             => typeof(StorageBase).GetProperty("Settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+
+    /// <summary>
+    /// The in-process service's sockets now and then upset Mono's HTTP client in the tests that
+    /// follow them, so the service's tests run last.
+    /// </summary>
+    public class ServiceTestsLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+            => testCollections.OrderBy(c => c.DisplayName.Contains(nameof(ServiceTests)));
     }
 }

@@ -34,6 +34,7 @@ namespace gardaNix.ViewModel
         public ServersViewModel(IServersView view, ILocalServers localServers, ISearchableServersListViewModel searchableList) : base(view)
         {
             PageHeading = "All Servers";
+            View.OnLoaded += View_OnLoaded;
             var credentials = GatherCredentials();
             // Not awaited, so the password check runs while the tabs are built and may log the
             // user out afterwards.
