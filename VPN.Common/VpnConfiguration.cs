@@ -51,7 +51,7 @@ namespace VPN.Common
         /// </summary>
         protected virtual void PerformDisconnectedActions()
         {
-            if (!(IsConnectionDropped && IsIKSEnabled))
+            if (IsIKSEnabled && !IsConnectionDropped)
             {
                 DisableKillSwitch();
             }
