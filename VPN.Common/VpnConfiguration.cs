@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using VPN.Common.EventArgs;
@@ -23,6 +24,7 @@ namespace VPN.Common
         public string AdapterName { get; set; } = "gardaNix";
         public bool IsIKSEnabled { get; set; }
         public bool IsConnectionDropped { get; set; }
+        public bool IsCancelled { get; set; }
 
         /// <summary>
         /// Tells the listener that dialing starts and watches the network from here on, since a
@@ -90,12 +92,13 @@ namespace VPN.Common
         #region Kill switch
 
         /// <summary>
-        /// Blocks all outbound traffic but the tunnel's own: to the server, and from the tunnel's
-        /// address.
+        /// Blocks all outbound traffic but the tunnel's own: to the server's addresses (netsh takes
+        /// no host names), and from the tunnel's address.
         /// </summary>
         private void EnableKillSwitch()
         {
-            HelperMethods.StartProcess("netsh", $"advfirewall firewall add rule name=\"{KillSwitchRuleName}\" dir=out action=allow remoteip={Properties.HostAddress}");
+            var serverAddresses = string.Join(",", Dns.GetHostAddresses(Properties.HostAddress).Select(x => x.ToString()));
+            HelperMethods.StartProcess("netsh", $"advfirewall firewall add rule name=\"{KillSwitchRuleName}\" dir=out action=allow remoteip={serverAddresses}");
             HelperMethods.StartProcess("netsh", $"advfirewall firewall add rule name=\"{KillSwitchRuleName}\" dir=out action=allow localip={Properties.ConnectedIP}");
             HelperMethods.StartProcess("netsh", "advfirewall set allprofiles firewallpolicy blockinbound,blockoutbound");
         }

@@ -17,6 +17,7 @@ namespace VPN.Common
     {
         private IEventListener Listener { get; set; }
         private VpnConfiguration Configuration { get; set; }
+        private Task Dialing { get; set; }
 
         /// <summary>
         /// Where the tunnels keep their files: the service's folder unless the gardaNix_FilesFolder
@@ -49,9 +50,7 @@ namespace VPN.Common
             configuration.Listner = Listener;
             configuration.AllowSelectedAppsOnly = vpnProperties.AllowSelectedAppsOnly;
             configuration.IsIKSEnabled = vpnProperties.IsIKSEnabled;
-            Configuration = configuration;
-
-            Task.Run(() =>
+            Dialing = Task.Run(() =>
             {
                 try
                 {
@@ -62,9 +61,13 @@ namespace VPN.Common
                 {
                     Logger.Log(ex.ToString());
                     configuration.UnRegisterNetworkChange();
-                    Listener.OnDialError(new EventArgs.ErrorEventArgs(vpnProperties, ex.Message));
+                    if (!configuration.IsCancelled)
+                    {
+                        Listener.OnDialError(new EventArgs.ErrorEventArgs(vpnProperties, ex.Message));
+                    }
                 }
             });
+            Configuration = configuration;
         }
 
         private static VpnProperties SetPaths(VpnProperties properties, string adapterName)
@@ -83,7 +86,20 @@ namespace VPN.Common
 
         public void DisconnectVpn() => Configuration?.RequestDisconnect();
 
-        public void CancelVpnConnection() => Configuration?.RequestCancel();
+        /// <summary>
+        /// A cancelled dial ends in its cancel alone; the cancel waits for Dial to have started the
+        /// process or tunnel that it stops.
+        /// </summary>
+        public void CancelVpnConnection()
+        {
+            var configuration = Configuration;
+            if (configuration == null)
+            {
+                return;
+            }
+            configuration.IsCancelled = true;
+            Dialing.ContinueWith(_ => configuration.RequestCancel());
+        }
 
         public void AddSplitTunnelingApplications(string[] applicationNames) => Configuration?.AddSplitTunnelingApplications(applicationNames);
 

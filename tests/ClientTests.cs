@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -5,6 +6,7 @@ using gardaNix.Common.Enums;
 using gardaNix.Common.Helpers;
 using gardaNix.Common.Interfaces.IDataFetcher;
 using gardaNix.Common.Interfaces.ILocalData;
+using gardaNix.Common.Interfaces.IRemoteData;
 using gardaNix.Common.Interfaces.IViewModels;
 using gardaNix.ViewModel;
 using VPN.Common.EventArgs;
@@ -164,7 +166,10 @@ namespace gardaNix.Tests
             Assert.Empty(TestSetup.Vpn.Calls);
 
             FakeView.Answer = true;
+            var changed = new List<string>();
+            Home.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             Countries.ConnectToServer.Execute(server);
+            Assert.Contains(nameof(Home.ConnectingServer), changed);
             Assert.Equal(server.Dns, TestSetup.Vpn.Properties.HostAddress);
             Assert.Equal(VpnProtocol.UDP, TestSetup.Vpn.Properties.Protocol);
             Assert.Equal(FreeEmail, TestSetup.Vpn.Credentials.Username);
@@ -241,16 +246,28 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job13_APasswordChangedElsewhereSignsOut()
+        public async Task Job13_APasswordChangedElsewhereSignsOutOnceAndTheNextSignInGetsItsOwnServers()
         {
             TestSetup.StartClient(TestSetup.NewUser(), "First#Pass1");
             var main = Main;
+            Misc.SetRecents(IoC.Get<ILocalServers>().GetServerCollection()[0].Servers.Take(1).ToList());
+            await IoC.Get<IRemoteServers>().ChnagePassword("First#Pass1", "Second#Pass2", "Second#Pass2");
             var servers = IoC.Get<IServersViewModel>();
-            IoC.Get<IServersFetcher>().ChnagePassword("First#Pass1", "Second#Pass2", "Second#Pass2").Wait();
             ((FakeView)servers.View).Load();
             TestSetup.WaitFor(() => main.ActiveChild is ILoginViewModel);
-            Assert.Contains(FakeView.Dialogs, d => (d as IDialogViewModel)?.Header == "Credentials Failed!");
             Assert.Null(IoC.Get<ILocalUserData>().GetToken());
+
+            var login = (LoginViewModel)main.ActiveChild;
+            login.Email = PremiumEmail;
+            login.Password = PremiumPassword;
+            await login.AuthenticateAndPopulateData();
+            var next = (ServersViewModel)Home.Servers;
+            Assert.NotSame(servers, next);
+            Assert.Equal(new[] { "Countries", "Streaming", "Favorites", "Recents" }, next.ServerGroups.Select(g => g.Name));
+            Assert.Empty(((RecentServersViewModel)IoC.Get<IRecentServersViewModel>()).ServerChildrenList);
+            Home.SelectedProtocol = "TCP";
+            Assert.NotEmpty(Countries.CountriesServerList);
+            Assert.Single(FakeView.Dialogs, d => (d as IDialogViewModel)?.Header == "Credentials Failed!");
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using gardaNix.Service;
 using gardaNix.ViewModel.SignalR;
 using VPN.Common.EventArgs;
 using VPN.Common.Interfaces;
+using VPN.Common.Log;
 using VPN.Common.Models;
 using ErrorEventArgs = VPN.Common.EventArgs.ErrorEventArgs;
 using Xunit;
@@ -54,16 +55,21 @@ namespace gardaNix.Tests
             return (client, listener);
         }
 
-        private static VpnProperties OpenVpn() => new VpnProperties { HostAddress = "us-nyc-udp.node.example", Protocol = VpnProtocol.UDP, RPort = 1194 };
+        private static VpnProperties OpenVpn() => new VpnProperties { HostAddress = "localhost", Protocol = VpnProtocol.UDP, RPort = 1194, IsIKSEnabled = true };
 
         [Fact]
-        public void OpenVpnConnectsTakesSplitTunnelAppsAndDisconnects()
+        public void OpenVpnConnectsWithTheKillSwitchTakesSplitTunnelAppsAndDisconnects()
         {
             var (client, listener) = Connect();
+            var logStart = File.Exists(Logger.LogFilePath) ? File.ReadAllText(Logger.LogFilePath).Length : 0;
             client.ConnectVpn(OpenVpn(), new Credentials("vpnuser", "Vpn#Pass1"));
             listener.WaitFor(nameof(IEventListener.OnConnecting));
-            listener.WaitFor(nameof(IEventListener.OnConnected));
+            var connected = (ConnectedEventArgs)listener.WaitFor(nameof(IEventListener.OnConnected));
             Assert.True(Process.GetProcessesByName("openvpn").Any());
+            Assert.Equal("10.8.0.2", connected.Properties.ConnectedIP);
+            var log = File.ReadAllText(Logger.LogFilePath).Substring(logStart);
+            Assert.Matches(@"action=allow remoteip=[:\d.,]*127\.0\.0\.1", log);
+            Assert.Contains("action=allow localip=10.8.0.2", log);
 
             client.AddSplitTunnelingApplications(new[] { "/apps/browser.exe" });
             Thread.Sleep(1000);
@@ -75,17 +81,20 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void AWrongPasswordIsADialErrorAndCancelEndsAConnection()
+        public void AWrongPasswordIsADialErrorAndACancelledDialEndsInItsCancelAlone()
         {
             var (client, listener) = Connect();
             client.ConnectVpn(OpenVpn(), new Credentials("vpnuser", "wrong"));
             Assert.Contains("AUTH_FAILED", ((ErrorEventArgs)listener.WaitFor(nameof(IEventListener.OnDialError))).Message);
             TestSetup.WaitFor(() => !Process.GetProcessesByName("openvpn").Any());
 
+            (client, listener) = Connect();
             client.ConnectVpn(OpenVpn(), new Credentials("vpnuser", "Vpn#Pass1"));
-            listener.WaitFor(nameof(IEventListener.OnConnected));
+            listener.WaitFor(nameof(IEventListener.OnConnecting));
             Command(ServiceCommand.Cancel);
             listener.WaitFor(nameof(IEventListener.OnCancelled));
+            Thread.Sleep(3000);
+            Assert.Equal(new[] { nameof(IEventListener.OnConnecting), nameof(IEventListener.OnCancelled) }, listener.Names);
             Assert.False(Process.GetProcessesByName("openvpn").Any());
         }
 
@@ -123,6 +132,17 @@ namespace gardaNix.Tests
                 lock (events)
                 {
                     events.Add((name, args));
+                }
+            }
+
+            public List<string> Names
+            {
+                get
+                {
+                    lock (events)
+                    {
+                        return events.Select(e => e.Name).ToList();
+                    }
                 }
             }
 

@@ -30,6 +30,7 @@ namespace gardaNix.ViewModel
         private string currentPage = "Account";
         private Location location;
         private DisconnectAction? pendingAction;
+        private Server connectingServer;
         private bool isShown;
 
         #endregion
@@ -55,7 +56,11 @@ namespace gardaNix.ViewModel
         /// <summary>
         /// The server of the latest connection.
         /// </summary>
-        public Server ConnectingServer { get; private set; }
+        public Server ConnectingServer
+        {
+            get => connectingServer;
+            private set { connectingServer = value; OnPropertyChanged(); }
+        }
 
         /// <summary>
         /// The servers pane, built once the page is first shown, when sign-in has stored the servers.

@@ -34,7 +34,6 @@ namespace gardaNix.ViewModel
         public ServersViewModel(IServersView view, ILocalServers localServers, ISearchableServersListViewModel searchableList) : base(view)
         {
             PageHeading = "All Servers";
-            View.OnLoaded += View_OnLoaded;
             var credentials = GatherCredentials();
             // Not awaited, so the password check runs while the tabs are built and may log the
             // user out afterwards.
@@ -294,8 +293,12 @@ namespace gardaNix.ViewModel
             this.SearchableList?.Initialize(this.ServerGroups);
         }
 
+        /// <summary>
+        /// Sign-out: the pane is built again, from the next sign-in's groups, favourites and recents.
+        /// </summary>
         public override void Reset()
         {
+            IoC.Register<IServersViewModel, ServersViewModel>();
         }
         #endregion
     }

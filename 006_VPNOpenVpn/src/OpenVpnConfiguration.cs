@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using VPN.Common;
 using VPN.Common.EventArgs;
@@ -183,9 +184,13 @@ namespace VPN.OpenVpn
 
             // Runs once ListenTelnetClient finishes, which happens only after a connected or error
             // state has been seen. Every outcome other than connected tears the tunnel down before
-            // reporting.
+            // reporting. A cancelled dial has been stopped and reported by its cancel.
             ListenTelnetClient().GetAwaiter().OnCompleted(() =>
             {
+                if (IsCancelled)
+                {
+                    return;
+                }
                 if (IsErrorOccured)
                 {
                     Disconnect();
@@ -226,6 +231,13 @@ namespace VPN.OpenVpn
             else if ((status.Contains("CONNECTED") || status.Contains("Initialization Sequence Completed")))
             {
                 IsConnected = true;
+                // The state line names the tunnel's address, which the adapter's address change
+                // may not have shown yet: >STATE:time,CONNECTED,SUCCESS,local address,remote,port
+                var state = Regex.Match(status, @"CONNECTED,SUCCESS,([^,\r\n]+)");
+                if (state.Success)
+                {
+                    Properties.ConnectedIP = state.Groups[1].Value;
+                }
             }
             else
             {
