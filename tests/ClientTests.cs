@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using File = System.IO.File;
+using Path = System.IO.Path;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -83,6 +87,11 @@ namespace gardaNix.Tests
             ((FakeView)Main.ActiveChild.View).Load();
             TestSetup.WaitFor(() => Main.ActiveChild is IHomeViewModel);
             Assert.Contains(FakeView.Dialogs, d => (d as IDialogViewModel)?.Header == "Update Available!");
+
+            var update = IoC.Get<IUpdateFetcher>().FetchUpdates().Result;
+            var updater = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Updater.exe"), update.Url) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            var file = updater.StandardOutput.ReadLine().Split(' ').Last();
+            Assert.Equal("gardaNix 2.0.0 installer (stand-in)\n", File.ReadAllText(file));
         }
 
         [Fact]
@@ -120,6 +129,7 @@ namespace gardaNix.Tests
             var found = search.ServerChildrenList.Where(s => search.FilterServers(s)).ToList();
             Assert.NotEmpty(found);
             Assert.All(found, s => Assert.Equal("JP", s.Iso));
+            Assert.Equal(found.Select(s => s.Id).Distinct(), found.Select(s => s.Id));
             Assert.True(search.IsSearchableListVisible);
         }
 
@@ -127,18 +137,20 @@ namespace gardaNix.Tests
         public void Job07_FavouritesAreSavedAndToggledOnTheApi()
         {
             TestSetup.StartClient(TestSetup.NewUser(), "First#Pass1");
-            var server = OpenServers().GetAllCities().First();
+            var streaming = (ServersListViewModel)((ServersViewModel)IoC.Get<IServersViewModel>()).ServerGroups.Single(g => g.Name == "Streaming").ServersListViewModel;
+            var server = streaming.ServerChildrenList.First();
             server.IsFavourited = true;
-            Countries.MarkFavorite.Execute(server);
+            streaming.MarkFavorite.Execute(server);
             Assert.Equal(server.Id, Misc.GetFavorites().Single().Id);
             TestSetup.WaitFor(() =>
             {
                 IoC.Get<IServersFetcher>().GetAllServers().Wait();
                 return Misc.GetFavorites().Any(s => s.Id == server.Id);
             });
+            Assert.Single(Misc.GetFavorites());
 
             server.IsFavourited = false;
-            Countries.MarkFavorite.Execute(server);
+            streaming.MarkFavorite.Execute(server);
             Assert.Empty(Misc.GetFavorites());
         }
 

@@ -3,7 +3,8 @@
 
 Serves the /v3 routes the client calls, answering from what it is sent and what it holds: the
 users, servers, update and upgrade offer of data.json, the tokens it hands out, each user's
-favourites and the alerts it is sent. It also answers as an HTTP proxy for the reachability probe
+favourites and the alerts it is sent. The update's Url is its own, on the host it is asked on, and
+it serves the update's file there. It also answers as an HTTP proxy for the reachability probe
 (http://api-<host label>.probe.example/...), up for the servers it lists and not for others.
 
     python3 stubs/account-api/account_api.py PORT [--stop-on-eof]
@@ -73,9 +74,9 @@ class Handler(BaseHTTPRequestHandler):
     protocol_version = 'HTTP/1.1'
 
     def reply(self, status, body):
-        data = json.dumps(body).encode()
+        data = body if isinstance(body, bytes) else json.dumps(body).encode()
         self.send_response(status)
-        self.send_header('Content-Type', 'application/json')
+        self.send_header('Content-Type', 'application/octet-stream' if isinstance(body, bytes) else 'application/json')
         self.send_header('Content-Length', str(len(data)))
         # One request a connection: Mono's client fails now and then on a connection it reuses.
         self.send_header('Connection', 'close')
@@ -102,6 +103,8 @@ class Handler(BaseHTTPRequestHandler):
             return self.answer(method, path[path.find('/v3') + 3:] if '/v3' in path else path, body)
 
     def answer(self, method, path, body):
+        if (method, path) == ('GET', DATA['update']['Url']):
+            return self.reply(200, f"gardaNix {DATA['update']['Version']} installer (stand-in)\n".encode())
         if (method, path) == ('POST', '/authenticate'):
             user = USERS.get((body.get('email') or '').lower())
             if not user or user['password'] != body.get('password'):
@@ -139,7 +142,7 @@ class Handler(BaseHTTPRequestHandler):
         if (method, path) == ('GET', '/upgrade'):
             return self.reply(200, {'Status': True, 'Data': DATA['upgrade'] if user['plan'] == 'free' else None})
         if (method, path) == ('GET', '/utilities/checkupdates'):
-            return self.reply(200, DATA['update'])
+            return self.reply(200, dict(DATA['update'], Url=f"http://{self.headers['Host']}{DATA['update']['Url']}"))
         if (method, path) == ('GET', '/utilities/ip'):
             return self.reply(200, {'Status': True, 'Data': {'Ip': self.client_address[0]}})
         if path == '/servers/alert':

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the OpenVPN executable, which drives a TAP adapter and a server that don't exist here.
  * It does what OpenVpnConfiguration asks of it: opens the --management port on 127.0.0.1, asks for
- * the 'Auth' username and password, answers CONNECTED when they are a pair listed in the file that
+ * the 'Auth' username and password, answers CONNECTED (a state line with the clock's time and its
+ * --remote and --port) when they are a pair listed in the file that
  * OPENVPN_STANDIN_USERS names (one "username password" a line) and AUTH_FAILED otherwise, and stops
  * on "signal SIGTERM" or on SIGTERM. It is named openvpn so that it is found by that process name.
  */
@@ -9,6 +10,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <time.h>
 #include <unistd.h>
 
 static int send_line(int fd, const char *line)
@@ -64,11 +66,17 @@ int main(int argc, char **argv)
 {
     int port = 0, server, client, one = 1;
     char line[1024], user[256] = "", password[256] = "";
+    const char *remote = "", *remote_port = "";
     struct sockaddr_in addr = {0};
 
-    for (int i = 1; i + 2 < argc; i++)
-        if (strcmp(argv[i], "--management") == 0)
+    for (int i = 1; i + 1 < argc; i++) {
+        if (strcmp(argv[i], "--management") == 0 && i + 2 < argc)
             port = atoi(argv[i + 2]);
+        else if (strcmp(argv[i], "--remote") == 0)
+            remote = argv[i + 1];
+        else if (strcmp(argv[i], "--port") == 0)
+            remote_port = argv[i + 1];
+    }
     if (port == 0) {
         fprintf(stderr, "Options error: --management 127.0.0.1 PORT is needed\n");
         return 1;
@@ -95,7 +103,9 @@ int main(int argc, char **argv)
             unquote_last(line, password, sizeof password);
             send_line(client, "SUCCESS: 'Auth' password entered, but not yet verified\r\n");
             if (is_listed(user, password)) {
-                send_line(client, ">STATE:1700000000,CONNECTED,SUCCESS,10.8.0.2,127.0.0.1,1194,,\r\n");
+                /* time, state, result, the tunnel's address, then the server's address and port */
+                snprintf(line, sizeof line, ">STATE:%ld,CONNECTED,SUCCESS,10.8.0.2,%s,%s,,\r\n", (long)time(NULL), remote, remote_port);
+                send_line(client, line);
             } else {
                 send_line(client, ">LOG:1700000000,,AUTH: Received control message: AUTH_FAILED\r\n");
             }
