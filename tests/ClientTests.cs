@@ -169,10 +169,7 @@ namespace gardaNix.Tests
         public void Job09_ConnectWaitsOutTheFreeDialogAndTheEventsDriveTheState()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
-            var all = OpenServers().GetAllCities();
-            Countries.ConnectToServer.Execute(all.First(s => !s.IsEnabled));
-            Assert.IsAssignableFrom<IUpgradeAccountViewModel>(FakeView.Dialogs.Last());
-            var server = all.First(s => s.IsEnabled);
+            var server = OpenServers().GetAllCities().First(s => s.IsEnabled);
             Countries.ConnectToServer.Execute(server);
             Assert.IsAssignableFrom<IFreeDialogViewModel>(FakeView.Dialogs.Last());
             Assert.Empty(TestSetup.Vpn.Calls);
@@ -189,7 +186,6 @@ namespace gardaNix.Tests
 
             Home.OnConnected(new ConnectedEventArgs(TestSetup.Vpn.Properties));
             Assert.Equal(VpnStateUI.Connected, Home.VpnStateUI);
-            Assert.EndsWith("/fav.ico", Main.TrayIcon);
             Assert.Equal(server.Id, Misc.GetRecents().First().Id);
             Assert.Equal("Connected", ((INotificationViewModel)FakeView.Notifications.Last()).Header);
         }

@@ -74,12 +74,9 @@ namespace gardaNix.ViewModel
             {
                 vpnStateUI = value;
                 OnPropertyChanged();
-                OnPropertyChanged(nameof(IsConnected));
                 IoC.Get<IMainViewModel>().UpdateVpnSate(value);
             }
         }
-
-        public bool IsConnected => VpnStateUI == VpnStateUI.Connected;
 
         /// <summary>
         /// The page beside the servers: "Account" or "ChangePassword".
@@ -173,7 +170,6 @@ namespace gardaNix.ViewModel
             var wireguardData = LocalData.GetWireguardData();
             var properties = new VpnProperties
             {
-                ServerId = server.Id,
                 ServerName = server.ServerName,
                 HostAddress = server.Dns,
                 Protocol = (VpnProtocol)Enum.Parse(typeof(VpnProtocol), server.Protocol, true),
@@ -188,7 +184,6 @@ namespace gardaNix.ViewModel
             };
 
             ConnectingServer = server;
-            LocalData.SetLastConnectedServer(server);
             VpnStateUI = VpnStateUI.Connecting;
             VpnManager.ConnectVpn(properties, new Credentials(LocalUserData.GetUserInfo()?.Email, LocalUserData.GetPassword()));
         }

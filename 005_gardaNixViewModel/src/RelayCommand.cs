@@ -39,16 +39,11 @@ namespace gardaNix.ViewModel
     public class RelayCommand<T> : ICommand
     {
         private readonly Action<T> _execute;
-        private readonly Predicate<T> _canExecute;
-        public RelayCommand(Action<T> execute, Predicate<T> canExecute = null)
+        public RelayCommand(Action<T> execute)
         {
             _execute = execute ?? throw new ArgumentNullException("execute");
-            _canExecute = canExecute;
         }
-        public bool CanExecute(object parameter)
-        {
-            return _canExecute == null || _canExecute((T)parameter);
-        }
+        public bool CanExecute(object parameter) => true;
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }

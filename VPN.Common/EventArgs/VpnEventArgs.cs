@@ -25,9 +25,7 @@ namespace VPN.Common.EventArgs
 
     public class StateChangedEventArgs : VpnEventArgs
     {
-        public StateChangedEventArgs(VpnProperties properties, string state) : base(properties) => State = state;
-
-        public string State { get; set; }
+        public StateChangedEventArgs(VpnProperties properties) : base(properties) { }
     }
 
     public class DisconnectedEventArgs : VpnEventArgs

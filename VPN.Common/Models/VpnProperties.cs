@@ -16,7 +16,6 @@ namespace VPN.Common.Models
     /// </summary>
     public class VpnProperties
     {
-        public int ServerId { get; set; }
         public string ServerName { get; set; }
         public string HostAddress { get; set; }
         public VpnProtocol Protocol { get; set; }

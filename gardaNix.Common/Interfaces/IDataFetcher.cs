@@ -13,7 +13,6 @@ namespace gardaNix.Common.Interfaces.IDataFetcher
     {
         Task<object> ToggleFavorite(int serverId);
         Task<ResponseRoot<object>> SignUpUser(string email, string password);
-        Task<ResponseRoot<object>> ChnagePassword(string currentpassword, string newpassword, string confirmpassword);
         Task<ResponseRoot<List<ServerGroup>>> GetAllServers();
         Task<ResponseRoot<UserData>> CheckUpdatedPassword(string email, string password);
         Task<ResponseRoot<UserData>> AuthenticateAndGetAllSevers(string email, string password);

@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 
 namespace gardaNix.Common.Interfaces.IDiagnostics
@@ -6,6 +5,5 @@ namespace gardaNix.Common.Interfaces.IDiagnostics
     public interface IAppCenterManager
     {
         Task Initialize(string secret, string userId);
-        void TrackError(Exception exception);
     }
 }

@@ -19,22 +19,14 @@ namespace gardaNix.Common.Interfaces.ILocalData
         List<Server> GetRecents();
         void SetFavorites(List<Server> favorites);
         void SetRecents(List<Server> newRecents);
-        Server GetLastConnectedServer();
-        void SetLastConnectedServer(Server serverToConnect);
         bool GetSplitTunnellingStatus();
         List<TunnelingApp> GetSplitTunnelingApps();
         void SetSplitTunnellingStatus(bool status);
         void SetSplitTunnelingApps(params TunnelingApp[] apps);
-        bool HasSeenSplitTunneling();
-        void SetSplitTunnelingSeen();
-        bool GetConnectOnLaunch();
         bool GetEnableAdBlock();
         void SetEnableAdBlock(bool enable);
         bool GetIKSStatus();
-        void SetConnectOnLaunch(bool enable);
         void SetIKSStatus(bool enable);
-        bool GetRedialOnDrop();
-        void SetRedialOnDrop(bool enable);
         void SetUpgradeData(UpgradeData upgradeData);
         UpgradeData GetUpgradeData();
     }

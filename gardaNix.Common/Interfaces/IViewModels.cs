@@ -67,7 +67,6 @@ namespace gardaNix.Common.Interfaces.IViewModels
     public interface IRecentServersViewModel : IViewModel
     {
         void AddToRecents(Server server);
-        void RemoveFromRecents(Server server);
     }
 
     public interface ISearchableServersListViewModel : IViewModel
@@ -106,6 +105,5 @@ namespace gardaNix.Common.Interfaces.IViewModels
         string Header { get; set; }
         string Body { get; set; }
         bool Show(bool selfClose = false);
-        void Close();
     }
 }

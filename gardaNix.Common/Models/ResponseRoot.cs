@@ -26,7 +26,6 @@ namespace gardaNix.Common.Models
 
     public class UserInfo
     {
-        public string Name { get; set; }
         public string Email { get; set; }
     }
 
@@ -50,7 +49,5 @@ namespace gardaNix.Common.Models
     public class Location
     {
         public string Ip { get; set; }
-        public string Country { get; set; }
-        public string City { get; set; }
     }
 }

@@ -7,14 +7,14 @@ using System.Threading.Tasks;
 
 namespace Microsoft.AppCenter
 {
-    public enum LogLevel { Verbose, Debug, Info, Warn, Error, Assert, None }
+    public enum LogLevel { Verbose }
 
     public static class AppCenter
     {
         private static bool enabled = true;
         private static string appSecret;
 
-        public static LogLevel LogLevel { get; set; } = LogLevel.Assert;
+        public static LogLevel LogLevel { get; set; }
 
         internal static string UserId { get; private set; }
 
