@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using gardaNix.Common.Enums;
 using gardaNix.Common.Helpers;
 using gardaNix.Common.Interfaces.IDataFetcher;
+using gardaNix.Common.Interfaces.IDispatcher;
 using gardaNix.Common.Interfaces.ILocalData;
 using gardaNix.Common.Interfaces.IRemoteData;
 using gardaNix.Common.Interfaces.IViewModels;
@@ -246,9 +247,9 @@ namespace gardaNix.Tests
 
             change.ConfirmPassword = "Second#Pass2";
             change.ChangePasswordCommand.Execute(null);
-            TestSetup.WaitFor(() => LastDialog.Header == "Success");
+            TestSetup.WaitFor(() => ((FakeView)change.View).Cleared);
+            Assert.Equal("Success", LastDialog.Header);
             Assert.Equal("Second#Pass2", IoC.Get<ILocalUserData>().GetPassword());
-            Assert.True(((FakeView)change.View).Cleared);
             change.CloseCommand.Execute(null);
             Assert.Equal("Account", Home.CurrentPage);
         }
@@ -260,7 +261,9 @@ namespace gardaNix.Tests
             var main = Main;
             Misc.SetRecents(IoC.Get<ILocalServers>().GetServerCollection()[0].Servers.Take(1).ToList());
             await IoC.Get<IRemoteServers>().ChnagePassword("First#Pass1", "Second#Pass2", "Second#Pass2");
-            var servers = IoC.Get<IServersViewModel>();
+            IServersViewModel servers = null;
+            // Built on the UI thread, as the home view's binding builds it, so the check's end waits for it.
+            IoC.Get<IDispatcher>().Invoke(() => servers = IoC.Get<IServersViewModel>());
             ((FakeView)servers.View).Load();
             TestSetup.WaitFor(() => main.ActiveChild is ILoginViewModel);
             Assert.Null(IoC.Get<ILocalUserData>().GetToken());

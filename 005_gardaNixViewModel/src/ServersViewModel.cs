@@ -120,6 +120,9 @@ namespace gardaNix.ViewModel
 
         public async Task AuthenticateAndPopulateData(string Email, string Password)
         {
+            // Goes on once the caller has returned, so that a sign-out comes after the constructor
+            // has built the tabs, even when the request completes at once.
+            await Task.Yield();
             var response = await IoC.Get<IServersFetcher>().CheckUpdatedPassword(Email, Password);
             // Only the exact "Invalid Credentials" message logs out; a null response or any other
             // message is ignored.
