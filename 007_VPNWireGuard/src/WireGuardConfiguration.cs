@@ -159,6 +159,10 @@ namespace VPN.WireGuard
 
         private void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
         {
+            // A cancelled dial ends in its cancel alone, even if the tunnel comes up before the
+            // cancel has uninstalled it.
+            if (IsCancelled)
+                return;
             if (NetworkInterface.GetIsNetworkAvailable())
             {
                 var vpnadapter = NetworkInterface.GetAllNetworkInterfaces()
