@@ -123,6 +123,10 @@ namespace gardaNix.Tests
         public void Job06_SearchFindsByIso()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
+            // A group that came without servers.
+            var groups = IoC.Get<ILocalServers>().GetServerCollection();
+            groups.Add(new gardaNix.Common.Models.ServerGroup { Name = "Gaming" });
+            IoC.Get<ILocalServers>().SetServerCollection(groups);
             OpenServers();
             var search = (SearchableServersListViewModel)IoC.Get<ISearchableServersListViewModel>();
             search.SearchText = "j";
@@ -131,6 +135,9 @@ namespace gardaNix.Tests
             Assert.NotEmpty(found);
             Assert.All(found, s => Assert.Equal("JP", s.Iso));
             Assert.Equal(found.Select(s => s.Id).Distinct(), found.Select(s => s.Id));
+            Assert.True(search.IsSearchableListVisible);
+
+            Home.SelectedProtocol = "TCP";
             Assert.True(search.IsSearchableListVisible);
         }
 

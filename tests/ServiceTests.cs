@@ -51,7 +51,8 @@ namespace gardaNix.Tests
             var service = Service.Value;
             var listener = new Listener();
             var client = new SignalRClient();
-            client.Initialize(listener).Wait();
+            // Not waited for, as the home page starts it: a command waits for the connection.
+            client.Initialize(listener);
             return (client, listener);
         }
 
@@ -61,6 +62,10 @@ namespace gardaNix.Tests
         public void OpenVpnConnectsWithTheKillSwitchTakesSplitTunnelAppsAndDisconnects()
         {
             var (client, listener) = Connect();
+            var port = File.ReadAllText(gardaNix.Common.Helpers.Constants.ServicePortFilePath);
+            File.WriteAllText(gardaNix.Common.Helpers.Constants.ServicePortFilePath, TestSetup.FreePort().ToString());
+            Assert.ThrowsAny<Exception>(() => new SignalRClient().Initialize(new Listener()).Wait());
+            File.WriteAllText(gardaNix.Common.Helpers.Constants.ServicePortFilePath, port);
             var logStart = File.Exists(Logger.LogFilePath) ? File.ReadAllText(Logger.LogFilePath).Length : 0;
             client.ConnectVpn(OpenVpn(), new Credentials("vpnuser", "Vpn#Pass1"));
             listener.WaitFor(nameof(IEventListener.OnConnecting));

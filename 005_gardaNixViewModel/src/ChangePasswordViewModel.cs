@@ -91,9 +91,10 @@ namespace gardaNix.ViewModel
                         ShowDialog("Error", result.Message, null, null, true);
                         return;
                     }
-                    ShowDialog("Success", result.Message, null, null, true);
-                    if (!string.IsNullOrEmpty(result.Message) &&
-                           result.Message.IndexOf("success", StringComparison.OrdinalIgnoreCase) >= 0)
+                    bool changed = !string.IsNullOrEmpty(result.Message) &&
+                           result.Message.IndexOf("success", StringComparison.OrdinalIgnoreCase) >= 0;
+                    ShowDialog(changed ? "Success" : "Error", result.Message, null, null, true);
+                    if (changed)
                     {
                         //clear all
                         IoC.Get<ILocalUserData>().SetPassword(NewPassword);

@@ -78,10 +78,10 @@ namespace gardaNix.ViewModel
 
             if (childrenList.Count > 0)
             {
-                IsServerChildrenEmpty = true;
+                IsServerChildrenEmpty = false;
                 return;
             }
-            IsServerChildrenEmpty = false;
+            IsServerChildrenEmpty = true;
         }
 
         /// <summary>

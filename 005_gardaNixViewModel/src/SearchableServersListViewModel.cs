@@ -81,17 +81,19 @@ namespace gardaNix.ViewModel
                 }
                 else
                 {
-                    allServers.AddRange(serverGroup.ServersListViewModel?.ServerChildrenList);
+                    allServers.AddRange(serverGroup.ServersListViewModel?.ServerChildrenList ?? new List<Server>());
                 }
             });
 
             ServerChildrenList = allServers;
 
             // Resetting to "" and back forces a change notice so the filter re-runs over the new
-            // list, even with the same text.
+            // list, even with the same text; the list stays shown or hidden as it was.
             string t = searchText;
+            bool visible = isSearchableListVisible;
             SearchText = "";
             SearchText = t;
+            IsSearchableListVisible = visible;
         }
 
         public bool IsSearchableListVisible

@@ -322,6 +322,7 @@ namespace gardaNix.ViewModel
                 this.areChildrenVisible = value;
                 this.OnPropertyChanged(nameof(this.AreChildrenVisible));
                 this.OnPropertyChanged(nameof(this.AreChildrenHidden));
+                this.OnPropertyChanged(nameof(this.ShowNoServerMessage));
             }
         }
 

@@ -57,6 +57,7 @@ namespace gardaNix.ViewModel.SignalR
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -103,6 +104,8 @@ namespace gardaNix.ViewModel.SignalR
 
         private void Connection_Closed()
         {
+            // Disposed off this handler: a failed start raises Closed, and Dispose waits for that start.
+            Task.Run(Connection.Dispose);
             ConnectSignalR();
         }
 
@@ -141,13 +144,19 @@ namespace gardaNix.ViewModel.SignalR
             }
             catch
             {
+                if (IsInitialized)
+                {
+                    return;
+                }
                 var then = DateTime.Now;
+                var iksDisabled = false;
                 while (!IsInitialized)
                 {
                     await Task.Delay(1000);
-                    if ((DateTime.Now - then).TotalSeconds > 3)
+                    if (!iksDisabled && (DateTime.Now - then).TotalSeconds > 3)
                     {
                         ProcessHelper.SendCommandToService(Constants.ServiceName, ServiceCommand.IKS_Disable);
+                        iksDisabled = true;
                     }
                 }
                 InvokeCommand(command, parameters);
