@@ -180,7 +180,7 @@ namespace gardaNix.BLL
         {
             try
             {
-                var info = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                using var info = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
                 string productName = info?.GetValue("ProductName")?.ToString();
                 string disversion = info?.GetValue("DisplayVersion")?.ToString();
                 string osbuild = info?.GetValue("CurrentBuild")?.ToString();

@@ -39,7 +39,8 @@ namespace gardaNix.Common.Helpers
         {
             try
             {
-                var productName = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion")?.GetValue("ProductName")?.ToString();
+                using var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                var productName = key?.GetValue("ProductName")?.ToString();
                 if (productName != null)
                 {
                     return productName;
