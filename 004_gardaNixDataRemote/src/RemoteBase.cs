@@ -31,7 +31,8 @@ namespace gardaNix.Data.Remote
         /// </summary>
         protected async Task<T> GetJsonAsync<T>(string url, string token, Dictionary<string, object> headers = null, int timeoutInSeconds = 300)
         {
-            var message = await GetClient(token, headers, timeoutInSeconds).GetAsync(url);
+            using var client = GetClient(token, headers, timeoutInSeconds);
+            using var message = await client.GetAsync(url);
             // A null response makes the awaited task null, which throws here rather than returning
             // default.
             var result = await message?.Content?.ReadAsStringAsync();
@@ -40,7 +41,7 @@ namespace gardaNix.Data.Remote
         }
         private HttpClient GetClient(string token, Dictionary<string, object> headers = null, int timeoutInSeconds = 300)
         {
-            // A new client is built for every request and is never disposed by this class.
+            // A new client is built for every request; GetJsonAsync disposes it.
             var client = new HttpClient();
 
             if (timeoutInSeconds < 300)

@@ -40,7 +40,7 @@ namespace gardaNix.Data.Remote
             try
             {
                 // Any registry value that is missing is skipped when the string is built.
-                var osKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                using var osKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
                 var productName = osKey?.GetValue("ProductName")?.ToString();
 
                 var displayVersion = osKey?.GetValue("DisplayVersion")?.ToString();
