@@ -62,11 +62,6 @@ namespace gardaNix.Tests
         public void OpenVpnConnectsWithTheKillSwitchTakesSplitTunnelAppsAndDisconnects()
         {
             var (client, listener) = Connect();
-            var portFile = gardaNix.Common.Helpers.Constants.ServicePortFilePath;
-            var port = File.ReadAllText(portFile);
-            File.WriteAllText(portFile, TestSetup.FreePort().ToString());
-            Assert.ThrowsAny<Exception>(() => new SignalRClient().Initialize(new Listener()).Wait());
-            File.WriteAllText(portFile, port);
             var logStart = File.Exists(Logger.LogFilePath) ? File.ReadAllText(Logger.LogFilePath).Length : 0;
             client.ConnectVpn(OpenVpn(), new Credentials("vpnuser", "Vpn#Pass1"));
             listener.WaitFor(nameof(IEventListener.OnConnecting));

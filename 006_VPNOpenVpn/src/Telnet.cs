@@ -67,19 +67,21 @@ namespace VPN.OpenVpn
             int tryCount = 1;
             while (telnet == null)
             {
+                TcpClient _TcpClient = null;
                 try
                 {
                     // Connect to local host IP address and given port
                     IPEndPoint _IPEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), telnetPort);
 
                     // Create TcpClient
-                    TcpClient _TcpClient = new TcpClient();
+                    _TcpClient = new TcpClient();
                     _TcpClient.Connect(_IPEndPoint);
                     _TcpClient.ReceiveBufferSize = BufferSize;
                     telnet = new Telnet(_TcpClient.GetStream());
                 }
                 catch
                 {
+                    _TcpClient?.Close();
                     // Give a few chances before quit
                     if (tryCount > 5)
                     {
