@@ -35,19 +35,19 @@ namespace gardaNix.ViewModel
         public void AddToRecents(Server server)
         {
             // The list must be an ObservableCollection; otherwise nothing is added or saved.
-            var ss = ServerChildrenList as ObservableCollection<Server>;
+            var recents = ServerChildrenList as ObservableCollection<Server>;
 
             // A server counts as a duplicate when both ServerName and Name match; duplicates leave
             // the order unchanged.
-            if (ss != null && !ss.Any(x => x.ServerName == server.ServerName && x.Name == server.Name))
+            if (recents != null && !recents.Any(x => x.ServerName == server.ServerName && x.Name == server.Name))
             {
                 // Newest first; the list is capped at 5, so adding a sixth drops the oldest from
                 // the end.
-                ss?.Insert(0, server);
+                recents?.Insert(0, server);
 
-                if (ss?.Count > 5)
+                if (recents?.Count > 5)
                 {
-                    ss?.RemoveAt(ss.Count - 1);
+                    recents?.RemoveAt(recents.Count - 1);
                 }
 
                 UpdateRecentsInSettings();
@@ -58,11 +58,11 @@ namespace gardaNix.ViewModel
         {
             var items = ServerChildrenList as ObservableCollection<Server>;
 
-            var ss = items != null ? items.FirstOrDefault(x => x.ServerName == server.ServerName && x.Name == server.Name) : null;
+            var foundItem = items != null ? items.FirstOrDefault(x => x.ServerName == server.ServerName && x.Name == server.Name) : null;
 
-            if (ss != null)
+            if (foundItem != null)
             {
-                items?.Remove(ss);
+                items?.Remove(foundItem);
                 UpdateRecentsInSettings();
             }
         }

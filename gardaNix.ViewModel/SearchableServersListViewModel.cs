@@ -89,10 +89,10 @@ namespace gardaNix.ViewModel
 
             // Resetting to "" and back forces a change notice so the filter re-runs over the new
             // list, even with the same text; the list stays shown or hidden as it was.
-            string t = searchText;
+            string text = searchText;
             bool visible = isSearchableListVisible;
             SearchText = "";
-            SearchText = t;
+            SearchText = text;
             IsSearchableListVisible = visible;
         }
 

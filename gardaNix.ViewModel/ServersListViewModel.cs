@@ -85,10 +85,10 @@ namespace gardaNix.ViewModel
         /// </summary>
         private void ListFavorites()
         {
-            var favoritedSerpvers = IoC.Get<ILocalMiscData>().GetFavorites() ?? new List<Server>();
-            if (favoritedSerpvers == null) return;
+            var favoritedServers = IoC.Get<ILocalMiscData>().GetFavorites() ?? new List<Server>();
+            if (favoritedServers == null) return;
             
-            favoritedSerpvers.ForEach((server) => {
+            favoritedServers.ForEach((server) => {
                 // Matching is by ServerName, so duplicate names mark only the first match.
                 var favoritedServer = ServerChildrenList?.FirstOrDefault(x => x.ServerName == server.ServerName);
                 if (favoritedServer != null)
@@ -157,18 +157,17 @@ namespace gardaNix.ViewModel
         /// </summary>
         public void SetCountryServers()
         {
-            var t = new List<CountriesServer>();
+            var countriesServers = new List<CountriesServer>();
             foreach (var item in ServerList)
             {
-                CountriesServer CS = new CountriesServer
+                countriesServers.Add(new CountriesServer
                 {
                     countryServer = item,
                     childServers = GetServerChildren(item),
                     PopupOpen = false
-                };
-                t.Add(CS);
+                });
             }
-            CountriesServerList = t;
+            CountriesServerList = countriesServers;
         }
         public ICollection<CountriesServer> CountriesServerList
         {
@@ -227,9 +226,9 @@ namespace gardaNix.ViewModel
         public void closeAllPopup()
         {
             if (CountriesServerList == null) return;
-            foreach (var CS in CountriesServerList)
+            foreach (var countriesServer in CountriesServerList)
             {
-                CS.PopupOpen = false;
+                countriesServer.PopupOpen = false;
             }
         }
 
@@ -384,10 +383,10 @@ namespace gardaNix.ViewModel
         /// </summary>
         protected override string GetSelectedProtocolOnUI()
         {
-            string GetProtocol = base.GetSelectedProtocolOnUI();
-            if (GetProtocol == ProtocolUI.Default.ToString())
-                GetProtocol = ProtocolUI.Default.ToMappedProtocolName();
-            return GetProtocol;
+            string protocol = base.GetSelectedProtocolOnUI();
+            if (protocol == ProtocolUI.Default.ToString())
+                protocol = ProtocolUI.Default.ToMappedProtocolName();
+            return protocol;
         }
 
         /// <summary>

@@ -97,18 +97,18 @@ namespace gardaNix.ViewModel
         /// Refreshes every group with the current sort; exceptions are swallowed so one failing
         /// list does not stop the sort change.
         /// </summary>
-        private void NewDuplicateData()
+        private void RefreshServerGroups()
         {
             try
             {
                 if (ServerListItem != null)
                 {
-                    string getSortType = Constants.sortItem?.ToString();
-                    if (!string.IsNullOrEmpty(getSortType))
+                    string sortType = Constants.sortItem?.ToString();
+                    if (!string.IsNullOrEmpty(sortType))
                     {
                         ServerGroups?.ForEach(x =>
                         {
-                            x?.ServersListViewModel?.RefreshList(getSortType);
+                            x?.ServersListViewModel?.RefreshList(sortType);
                         });
                     }
                 }
@@ -268,13 +268,13 @@ namespace gardaNix.ViewModel
             {
                 var countriesViewModel = (IServersListViewModel)IoC.Get<ICountriesViewModel>();
                 countriesViewModel?.RefreshList(sortOption);
-                NewDuplicateData();
+                RefreshServerGroups();
             }
             else if (sortOption == "Popularity")
             {
                 var countriesViewModel = (IServersListViewModel)IoC.Get<ICountriesViewModel>();
                 countriesViewModel?.RefreshList(sortOption);
-                NewDuplicateData();
+                RefreshServerGroups();
             }
         });
 
