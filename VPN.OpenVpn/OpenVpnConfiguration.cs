@@ -108,7 +108,7 @@ namespace VPN.OpenVpn
             StringBuilder builder = new StringBuilder();
             foreach (KeyValuePair<string, object> item in paramsMap)
             {
-                builder.Append(item.Key.ToString());
+                builder.Append(item.Key);
                 if (item.Value != null)
                 {
                     builder.Append(" ");

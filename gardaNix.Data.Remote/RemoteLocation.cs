@@ -23,8 +23,7 @@ namespace gardaNix.Data.Remote
         {
             try
             {
-                var data = await GetJsonAsync<ResponseRoot<Location>>(FetchLocationUrl, token);
-                return data;
+                return await GetJsonAsync<ResponseRoot<Location>>(FetchLocationUrl, token);
             }
             catch
             {

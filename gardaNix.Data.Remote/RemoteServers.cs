@@ -121,8 +121,7 @@ namespace gardaNix.Data.Remote
             try
             {
                 // The dev flag is sent as a query string; this call sends no platform headers.
-                var jsondata = await (GetserversUrl + "?dev=1").WithOAuthBearerToken(token).GetJsonAsync<ResponseRoot<List<ServerGroup>>>();
-                return jsondata;
+                return await (GetserversUrl + "?dev=1").WithOAuthBearerToken(token).GetJsonAsync<ResponseRoot<List<ServerGroup>>>();
             }
             catch
             {
@@ -144,8 +143,7 @@ namespace gardaNix.Data.Remote
             try
             {
                 // The server id is posted as a JSON body with a single serverId field.
-                var data = await (FavoritesUrl ?? "").WithOAuthBearerToken(token).WithHeaders(GetCommonHeaders()).PostJsonAsync(new { serverId }).ReceiveJson<ResponseRoot<dynamic>>();
-                return data;
+                return await (FavoritesUrl ?? "").WithOAuthBearerToken(token).WithHeaders(GetCommonHeaders()).PostJsonAsync(new { serverId }).ReceiveJson<ResponseRoot<dynamic>>();
             }
             catch
             {
@@ -166,8 +164,7 @@ namespace gardaNix.Data.Remote
             try
             {
                 // No token or platform headers are sent for sign-up.
-                var data = await (SignUpUrl ?? "").PostJsonAsync(new { name, email, password }).ReceiveJson<ResponseRoot<dynamic>>();
-                return data;
+                return await (SignUpUrl ?? "").PostJsonAsync(new { name, email, password }).ReceiveJson<ResponseRoot<dynamic>>();
             }
             catch
             {
@@ -192,8 +189,7 @@ namespace gardaNix.Data.Remote
                 var localUserData = IoC.Get<ILocalData.ILocalUserData>();
                 // The field names current_password, password and password_confirmation form the
                 // request body the service expects.
-                var data = await (ChangePwd ?? "").WithOAuthBearerToken(localUserData.GetToken()).PostJsonAsync(new { current_password = currentpassword, password = newpassword, password_confirmation = confirmpassword }).ReceiveJson<ResponseRoot<dynamic>>();
-                return data;
+                return await (ChangePwd ?? "").WithOAuthBearerToken(localUserData.GetToken()).PostJsonAsync(new { current_password = currentpassword, password = newpassword, password_confirmation = confirmpassword }).ReceiveJson<ResponseRoot<dynamic>>();
             }
             catch
             {
@@ -224,8 +220,7 @@ namespace gardaNix.Data.Remote
             {
                 // Credentials travel in the JSON body along with the platform name, the OS details
                 // passed in, and the dev flag.
-                var data = await AuthenticateUrl.WithHeaders(GetCommonHeaders()).PostJsonAsync(new { email, password, platform = Platform, platform_details = osDetails, dev = 1 }).ReceiveJson<ResponseRoot<UserData>>();
-                return data;
+                return await AuthenticateUrl.WithHeaders(GetCommonHeaders()).PostJsonAsync(new { email, password, platform = Platform, platform_details = osDetails, dev = 1 }).ReceiveJson<ResponseRoot<UserData>>();
             }
             catch
             {

@@ -23,8 +23,7 @@ namespace gardaNix.Data.Remote
             try
             {
                 // The platform header is passed on top of the default bearer and no-cache headers.
-                var data = await GetJsonAsync<AppUpdate>(CheckUpdatesUrl, token, new Dictionary<string, object> { { PlatformKey, Platform } });
-                return data;
+                return await GetJsonAsync<AppUpdate>(CheckUpdatesUrl, token, new Dictionary<string, object> { { PlatformKey, Platform } });
             }
             catch
             {
@@ -39,8 +38,7 @@ namespace gardaNix.Data.Remote
             {
                 // A five second timeout keeps the upgrade check from holding up the caller for
                 // long.
-                var data = await GetJsonAsync<ResponseRoot<UpgradeData>>(UpgradeUrl, token, new Dictionary<string, object> { { PlatformKey, Platform } }, 5);
-                return data;
+                return await GetJsonAsync<ResponseRoot<UpgradeData>>(UpgradeUrl, token, new Dictionary<string, object> { { PlatformKey, Platform } }, 5);
             }
             catch
             {

@@ -80,7 +80,6 @@ namespace gardaNix.ViewModel
                     ShowDialog("Error", "New password and confirm password do not match.", null, null, true);
                     return;
                 }
-                var token = IoC.Get<ILocalUserData>().GetToken();
                 var result = await IoC.Get<IRemoteServers>().ChnagePassword(CurrentPassword, NewPassword, ConfirmPassword);
 
 

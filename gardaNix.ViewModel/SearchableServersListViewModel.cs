@@ -118,11 +118,11 @@ namespace gardaNix.ViewModel
                 // text leaves visibility as it is.
                 if (!string.IsNullOrEmpty(value))
                 {
-                    if (Convert.ToInt32((value).Length) == 1)
+                    if (value.Length == 1)
                     {
                         IsSearchableListVisible = true;
                     }
-                    else if (Convert.ToInt32((value).Length) < 1)
+                    else if (value.Length < 1)
                     {
                         IsSearchableListVisible = false;
                     }

@@ -43,7 +43,7 @@ namespace gardaNix.ViewModel
         public void Initialize(string serverGroup)
         {
             ServerGroup = serverGroup;
-            RefreshList(Constants.sortItem.ToString());
+            RefreshList(Constants.sortItem);
         }
 
         /// <summary>

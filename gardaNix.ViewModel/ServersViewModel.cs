@@ -103,7 +103,7 @@ namespace gardaNix.ViewModel
             {
                 if (ServerListItem != null)
                 {
-                    string sortType = Constants.sortItem?.ToString();
+                    string sortType = Constants.sortItem;
                     if (!string.IsNullOrEmpty(sortType))
                     {
                         ServerGroups?.ForEach(x =>
@@ -244,7 +244,7 @@ namespace gardaNix.ViewModel
                     // Recents is re-initialised on every visit so servers added since the last
                     // visit appear.
                     ServerListItem.Initialize(serverGroup.Name);
-                    ServerListItem.RefreshList(Constants.sortItem.ToString());
+                    ServerListItem.RefreshList(Constants.sortItem);
                 }
             }
             if (serverGroup?.Name != "Countries")
@@ -290,7 +290,7 @@ namespace gardaNix.ViewModel
         public override void Refresh()
         {
             this.ServerGroups?.ForEach(x => {
-                x?.ServersListViewModel?.RefreshList(Constants.sortItem.ToString());
+                x?.ServersListViewModel?.RefreshList(Constants.sortItem);
             });
             // The search list is re-initialised after the refresh so searches see the new lists.
             this.SearchableList?.Initialize(this.ServerGroups);
