@@ -22,7 +22,7 @@ using static gardaNix.Tests.RemoteDataTests;
 namespace gardaNix.Tests
 {
     /// <summary>
-    /// Jobs 1 to 16, each from its view model through the classes as the program joins them.
+    /// The client's work, each from its view model through the classes as the program joins them.
     /// </summary>
     public class ClientTests
     {
@@ -41,7 +41,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job01_StartOpensLoginWithoutATokenAndSplashWithOne()
+        public void StartOpensLoginWithoutATokenAndSplashWithOne()
         {
             TestSetup.StartClient();
             Assert.IsAssignableFrom<ILoginViewModel>(Main.ActiveChild);
@@ -50,7 +50,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public async Task Job02_SignInOpensHomeAndAWrongPasswordShowsTheMessage()
+        public async Task SignInOpensHomeAndAWrongPasswordShowsTheMessage()
         {
             TestSetup.StartClient();
             var login = (LoginViewModel)Main.ActiveChild;
@@ -66,7 +66,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public async Task Job03_SignUpRefusesATakenEmailAndReturnsToSignIn()
+        public async Task SignUpRefusesATakenEmailAndReturnsToSignIn()
         {
             TestSetup.StartClient();
             ((LoginViewModel)Main.ActiveChild).OpenUrl.Execute("Signup");
@@ -82,7 +82,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job04_SplashOffersTheUpdateThenFetchesAndOpensHome()
+        public void SplashOffersTheUpdateThenFetchesAndOpensHome()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
             ((FakeView)Main.ActiveChild.View).Load();
@@ -96,7 +96,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job05_ServersTabsProtocolFilterSortPopupsAndQuickConnect()
+        public void ServersTabsProtocolFilterSortPopupsAndQuickConnect()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
             var servers = (ServersViewModel)IoC.Get<IServersViewModel>();
@@ -120,7 +120,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job06_SearchFindsByIso()
+        public void SearchFindsByIso()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
             // A group that came without servers.
@@ -142,7 +142,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job07_FavouritesAreSavedAndToggledOnTheApi()
+        public void FavouritesAreSavedAndToggledOnTheApi()
         {
             TestSetup.StartClient(TestSetup.NewUser(), "First#Pass1");
             var streaming = (ServersListViewModel)((ServersViewModel)IoC.Get<IServersViewModel>()).ServerGroups.Single(g => g.Name == "Streaming").ServersListViewModel;
@@ -163,7 +163,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job08_RecentsKeepTheNewestFiveWithoutRepeats()
+        public void RecentsKeepTheNewestFiveWithoutRepeats()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
             var all = OpenServers().GetAllCities();
@@ -174,7 +174,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job09_ConnectWaitsOutTheFreeDialogAndTheEventsDriveTheState()
+        public void ConnectWaitsOutTheFreeDialogAndTheEventsDriveTheState()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
             var server = OpenServers().GetAllCities().First(s => s.IsEnabled);
@@ -199,7 +199,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public async Task Job10_CloseAsksFirstAndDisconnectAndCancelReachTheService()
+        public async Task CloseAsksFirstAndDisconnectAndCancelReachTheService()
         {
             TestSetup.StartClient(PremiumEmail, PremiumPassword);
             var main = Main;
@@ -223,7 +223,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public async Task Job11_ADialErrorIsShownProbedAndReported()
+        public async Task ADialErrorIsShownProbedAndReported()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
             Home.OnDialError(new ErrorEventArgs(new VpnProperties { HostAddress = "us-nyc-udp.node.example" }, "TLS handshake failed"));
@@ -239,7 +239,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public async Task Job12_ChangePasswordRefusesAMismatchAndStoresTheNewPassword()
+        public async Task ChangePasswordRefusesAMismatchAndStoresTheNewPassword()
         {
             var email = TestSetup.NewUser();
             TestSetup.StartClient(email, "First#Pass1");
@@ -262,7 +262,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public async Task Job13_APasswordChangedElsewhereSignsOutOnceAndTheNextSignInGetsItsOwnServers()
+        public async Task APasswordChangedElsewhereSignsOutOnceAndTheNextSignInGetsItsOwnServers()
         {
             TestSetup.StartClient(TestSetup.NewUser(), "First#Pass1");
             var main = Main;
@@ -289,7 +289,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job14_SplitTunnellingAppsAreCheckedAppliedAndSaved()
+        public void SplitTunnellingAppsAreCheckedAppliedAndSaved()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
             Home.VpnStateUI = VpnStateUI.Connected;
@@ -318,7 +318,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job15_UpgradeOfferNotificationsAndLocation()
+        public void UpgradeOfferNotificationsAndLocation()
         {
             TestSetup.StartClient(FreeEmail, FreePassword);
             Home.Refresh();
@@ -337,7 +337,7 @@ namespace gardaNix.Tests
         }
 
         [Fact]
-        public void Job16_WindowCommandsAndTheTrayIcon()
+        public void WindowCommandsAndTheTrayIcon()
         {
             TestSetup.StartClient();
             var main = Main;
